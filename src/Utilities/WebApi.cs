@@ -1,0 +1,36 @@
+using Installer.Client.ApiClient;
+
+namespace Installer.Client.Core.Utilities
+{
+    internal static class WebApi
+    {
+        internal const string DefaultUrl = "https://updater.example/api";
+
+        /// <summary>
+        /// Shared by every caller; created on first use with the default URL and no key.
+        /// </summary>
+        private static Connection _connection;
+
+        internal static Connection GetConnection()
+        {
+            _connection ??= new Connection
+            {
+                Url = DefaultUrl
+            };
+
+            return _connection;
+        }
+
+        /// <summary>
+        /// Replaces the shared connection for every later caller.
+        /// </summary>
+        internal static void SetConnection(string url, string apiKey = "")
+        {
+            _connection = new Connection
+            {
+                Url = url,
+                ApiKey = apiKey
+            };
+        }
+    }
+}
