@@ -4,7 +4,7 @@ using Installer.Models;
 using Installer.Models.Responses;
 using Polly;
 using Sharpunits.IO;
-using APIFileState = Installer.Client.ApiClient.FileState;
+using APIFileState = Installer.Models.FileState;
 using FileState = Installer.Models.FileState;
 
 namespace Installer.Client.Core.Internal;

@@ -67,16 +67,16 @@ namespace Installer.Client.Core.Internal
             var conn = WebApi.GetConnection();
 
             var getProd = await ApiProduct.GetProduct(InstallerProductId, conn);
-            if (getProd.Code != Api.ApiResultCode.Ok) { return false; }
+            if (getProd.Code != ResultType.Success) { return false; }
             var prod = getProd.Value;
 
             // DefaultChannelId.Value throws when the product has no default channel.
             var getVers = await ApiProduct.GetCurrent(InstallerProductId, prod.DefaultChannelId.Value , conn);
-            if (getVers.Code != Api.ApiResultCode.Ok) { return false; }
+            if (getVers.Code != ResultType.Success) { return false; }
             var vers = getVers.Value;
 
             var getChan = await ApiChannel.GetChannel(prod.DefaultChannelId.Value , conn);
-            if (getChan.Code != Api.ApiResultCode.Ok) { return false; }
+            if (getChan.Code != ResultType.Success) { return false; }
             var chan = getChan.Value;
 
             var shrts = new List<LocalShortcut>();
@@ -116,7 +116,7 @@ namespace Installer.Client.Core.Internal
             if (inst == null) { return false; }
 
             var getProd = await ApiProduct.GetProduct(InstallerProductId, conn);
-            if (getProd.Code != Api.ApiResultCode.Ok) { return false; }
+            if (getProd.Code != ResultType.Success) { return false; }
             var prod = getProd.Value;
 
             var req = new GetUpdateRequest
@@ -129,7 +129,7 @@ namespace Installer.Client.Core.Internal
             };
 
             var check = await ApiUpdate.CheckUpdate(req, conn);
-            if (check.Code != Api.ApiResultCode.Ok) { return false; }
+            if (check.Code != ResultType.Success) { return false; }
 
             return check.Value.NewVersion;
         }
@@ -143,16 +143,16 @@ namespace Installer.Client.Core.Internal
             if (inst == null) { return false; }
 
             var getProd = await ApiProduct.GetProduct(InstallerProductId, conn);
-            if (getProd.Code != Api.ApiResultCode.Ok) { return false; }
+            if (getProd.Code != ResultType.Success) { return false; }
 
             // Latest version on the installation's channel, fetched before the old one so both are
             // known before anything changes.
             var getVers = await ApiProduct.GetCurrent(InstallerProductId, inst.ChannelId, conn);
-            if (getVers.Code != Api.ApiResultCode.Ok) { return false; }
+            if (getVers.Code != ResultType.Success) { return false; }
             var vers = getVers.Value;
 
             getVers = await ApiVersion.GetVersion(inst.VersionId, conn);
-            if (getVers.Code != Api.ApiResultCode.Ok) { return false; }
+            if (getVers.Code != ResultType.Success) { return false; }
             var oldVers = getVers.Value;
 
             // The record is updated before ExecuteUpdate runs, so a failed update still leaves the

@@ -20,13 +20,13 @@ internal static class IntRepair
         if (!Sharpunits.IO.Directory.Exists(inst.Location)) return false;
         progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
         var fileResult = await ApiVersion.GetAllFiles(meta.Version.ProductVersionId, WebApi.GetConnection());
-        if (fileResult.Code != ApiCode.Success) return false;
+        if (fileResult.Code != ResultType.Success) return false;
 
         // A failed move turns the result false, but the existing files are still checked. Download
         // and install are then skipped.
         var success = Download.MoveInstallation(inst, meta, progress);
         Windows.UpdateLocals(inst, meta);
-        RegUtil.UpdateRegistration(Windows.BuildWinReg(inst, meta));
+        RegUtil.UpdateRegistration(Windows.BuildWinReg(inst, meta, fileResult.Value.Sum(x => x.Size)));
         var (_, requiredFiles) = await Download.ProcessExisting(inst, meta, fileResult.Value, progress);
 
         // Only missing, outdated or unreadable files are downloaded again. This list never

@@ -123,7 +123,7 @@ internal static class IntUpdate
         succes = Download.MoveInstallation(inst, meta, progress);
 
         Windows.UpdateLocals(inst, meta);
-        RegUtil.UpdateRegistration(Windows.BuildWinReg(inst, meta));
+        RegUtil.UpdateRegistration(Windows.BuildWinReg(inst, meta, fileResult.Value.Sum(x => x.Size)));
 
         if (succes) {
             installList.AddRange(fileResult.Value);

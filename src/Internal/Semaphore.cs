@@ -1,0 +1,56 @@
+using Sharpunits.IO;
+
+namespace Installer.Client.Core.Internal;
+
+/// <summary>
+/// A lock on a file: a lock file beside it that names the process holding it.
+/// </summary>
+internal static class Semaphore
+{
+    private static string LockPath(string file) => file + ".lock";
+
+    internal static bool IsLocked(string file) => File.Exists(LockPath(file));
+
+    internal static bool OwnsLock(string file)
+    {
+        try
+        {
+            return File.ReadAllText(LockPath(file)) == Environment.ProcessId.ToString();
+        }
+        catch (System.IO.IOException)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Succeeds when no lock is there or this process holds it.
+    /// </summary>
+    internal static bool LockFile(string file)
+    {
+        Directory.Create(File.GetDirectory(file));
+        try
+        {
+            // CreateNew fails when another process made the lock file first.
+            using var stream = new System.IO.StreamWriter(new System.IO.FileStream(LockPath(file), System.IO.FileMode.CreateNew));
+            stream.Write(Environment.ProcessId);
+            return true;
+        }
+        catch (System.IO.IOException)
+        {
+            return OwnsLock(file);
+        }
+    }
+
+    /// <summary>
+    /// Removes the lock when this process holds it.
+    /// </summary>
+    internal static bool UnlockFile(string file)
+    {
+        if (!OwnsLock(file))
+            return false;
+
+        File.Delete(LockPath(file));
+        return true;
+    }
+}
