@@ -7,7 +7,7 @@ namespace Installer.Client.Core.Utilities
         internal const string DefaultUrl = "https://updater.example/api";
 
         /// <summary>
-        /// Shared by every caller; created on first use with the default URL and no key.
+        /// Shared by every caller; created on first use with the URL of OBLERO_API_URL, else the default, and no key.
         /// </summary>
         private static Connection _connection;
 
@@ -15,7 +15,7 @@ namespace Installer.Client.Core.Utilities
         {
             _connection ??= new Connection
             {
-                Url = DefaultUrl
+                Url = Environment.GetEnvironmentVariable("OBLERO_API_URL") ?? DefaultUrl
             };
 
             return _connection;
