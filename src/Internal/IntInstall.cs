@@ -18,13 +18,13 @@ internal static class IntInstall
         {
             Code = CheckResultCode.ItsAllFine,
             InstallationId = null,
-            RequiredProducts = prod.RequiredProducts
+            RequiredProducts = prod.RequiredProducts.ToList()
         };
 
         foreach (var test in IntConfig._loadedConfig.Installations)
         {
-            // This removes items from prod.RequiredProducts itself, since the result shares that
-            // list.
+            // The result holds a copy, so prod.RequiredProducts stays whole for the record's
+            // Dependencies.
             result.RequiredProducts.Remove(test.ProductId);
             if (test.ProductId == prod.ProductId && test.ChannelId == chanId)
             {

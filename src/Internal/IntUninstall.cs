@@ -56,9 +56,9 @@ internal static class IntUninstall
         Windows.RemoveFileExtensions(inst, true);
         Windows.RemoveShortcuts(inst);
 
-        // This runs before removal, so the list can still contain inst itself and may make it
-        // default again. That entry is removed on the next line.
-        var others = IntConfig.GetInstallations().Where(x => x.ProductId == inst.ProductId).ToList();
+        // This runs before removal, so inst itself is left out of the list: the new default must be
+        // an installation that stays.
+        var others = IntConfig.GetInstallations().Where(x => x.ProductId == inst.ProductId && x.InstallationId != inst.InstallationId).ToList();
         if (others.Count >= 1) IntConfig.SetDefault(others[0]);
 
         var ret = IntConfig.RemoveInstallation(inst.InstallationId);

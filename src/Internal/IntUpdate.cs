@@ -126,7 +126,8 @@ internal static class IntUpdate
         RegUtil.UpdateRegistration(Windows.BuildWinReg(inst, meta, fileResult.Value.Sum(x => x.Size)));
 
         if (succes) {
-            installList.AddRange(fileResult.Value);
+            // Files that the compare already listed are not added twice.
+            installList.AddRange(fileResult.Value.Where(x => !installList.Any(y => y.Directory == x.Directory && y.Name == x.Name)));
             (bool sccs, List<FileResponse>? skips) preProcess = await Download.ProcessExisting(inst, meta, installList, progress);
             installList = preProcess.skips;
         }

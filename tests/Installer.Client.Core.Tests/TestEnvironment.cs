@@ -27,14 +27,9 @@ internal static class TestEnvironment
     internal static string ProgramData => Path.Combine(Root, "ProgramData");
 
     [ModuleInitializer]
-    internal static void Initialize()
+    internal static void Start()
     {
-        foreach (var variable in new[] { "ProgramFiles", "ProgramData", "APPDATA" })
-        {
-            Directory.CreateDirectory(Path.Combine(Root, variable));
-            Environment.SetEnvironmentVariable(variable, Path.Combine(Root, variable));
-        }
-
+        Initialize();
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
@@ -43,19 +38,28 @@ internal static class TestEnvironment
         Server = CatalogueServer.Start(url, Catalogue);
     }
 
+    private static void Initialize()
+    {
+        foreach (var variable in new[] { "ProgramFiles", "ProgramData", "APPDATA" })
+        {
+            Directory.CreateDirectory(Path.Combine(Root, variable));
+            Environment.SetEnvironmentVariable(variable, Path.Combine(Root, variable));
+        }
+
+        Directory.CreateDirectory(Path.Combine(ProgramData, "Oblero Systems"));
+    }
+
     /// <summary>
-    /// No installations, files or registry entries.
+    /// No installations, files, shortcuts or registry entries.
     /// </summary>
     internal static void Reset()
     {
-        foreach (var folder in new[] { ProgramFiles, Path.Combine(ProgramData, "Registry") })
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
+        // Shortcuts go to "%ProgramData%\Microsoft\…", a folder beside ProgramData where "\" is no separator.
+        foreach (var folder in Directory.GetDirectories(Root))
+            Directory.Delete(folder, true);
 
-        Directory.CreateDirectory(ProgramFiles);
-        Directory.CreateDirectory(Path.Combine(ProgramData, "Oblero Systems"));
+        Initialize();
         File.WriteAllText(Path.Combine(ProgramData, "Oblero Systems", "env.json"), "{}");
-        File.Delete(Path.Combine(ProgramData, "Oblero Systems", "env.json.lock"));
     }
 
     /// <summary>
@@ -85,6 +89,16 @@ internal static class TestEnvironment
         Assert.Equal(expected.Select(x => Path.GetRelativePath(Path.Combine(Catalogue, versionFolder), x)).Order(), actual.Select(x => Path.GetRelativePath(installFolder, x)).Order());
         foreach (var file in expected)
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(installFolder, Path.GetRelativePath(Path.Combine(Catalogue, versionFolder), file))));
+    }
+
+    /// <summary>
+    /// Starts a program whose executable lies in the folder: a copy of sleep.
+    /// </summary>
+    internal static System.Diagnostics.Process RunFrom(string folder)
+    {
+        var program = Path.Combine(folder, "sleeper");
+        File.Copy("/bin/sleep", program);
+        return System.Diagnostics.Process.Start(program, "60");
     }
 
     /// <summary>

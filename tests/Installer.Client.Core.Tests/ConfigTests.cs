@@ -1,0 +1,70 @@
+using Installer.Client.Core.Api;
+using Installer.Models;
+
+namespace Installer.Client.Core.Tests;
+
+public class ConfigTests : ServerTest
+{
+    [Fact]
+    public async Task InstallationsAreFoundByIdAndByPath()
+    {
+        var inst = await TestEnvironment.Install(Sample.App, Sample.App100, Sample.Stable);
+
+        Assert.Equal(inst.InstallationId, Config.GetInstallations().Single().InstallationId);
+        Assert.Equal("Sample App", Config.GetInstallation(inst.InstallationId)!.Name);
+        Assert.Null(Config.GetInstallation(Guid.NewGuid()));
+        Assert.Equal(inst.InstallationId, Config.MatchInstallation(Path.Combine(inst.Location, "data", "settings.txt"), Sample.App)!.InstallationId);
+        Assert.Null(Config.MatchInstallation(inst.Location + "2", Sample.App));
+        Assert.Null(Config.MatchInstallation(inst.Location, Sample.Runtime));
+    }
+
+    [Fact]
+    public async Task ChangeChannelRewritesTheRecord()
+    {
+        var inst = await TestEnvironment.Install(Sample.App, Sample.App100, Sample.Stable);
+
+        Assert.True(Config.ChangeChannel(inst.InstallationId, Sample.Beta));
+        Assert.False(Config.ChangeChannel(Guid.NewGuid(), Sample.Beta));
+        Config.Unlock();
+
+        Assert.Contains(Sample.Beta.ToString(), File.ReadAllText(Path.Combine(TestEnvironment.ProgramData, "Oblero Systems", "env.json")));
+        Assert.Equal(Sample.Beta, Config.GetInstallation(inst.InstallationId)!.ChannelId);
+    }
+
+    [Fact]
+    public async Task MakeDefaultMovesTheProductsDefault()
+    {
+        var stable = await TestEnvironment.Install(Sample.App, Sample.App100, Sample.Stable);
+        var beta = await TestEnvironment.Install(Sample.App, Sample.App110, Sample.Beta, false);
+        Assert.True(Config.IsDefault(stable));
+        Assert.False(Config.IsDefault(beta));
+
+        Assert.True(Config.MakeDefault(beta));
+
+        Assert.Equal(beta.InstallationId, Config.GetDefault(Sample.App)!.InstallationId);
+        Assert.False(Config.IsDefault(stable));
+        Assert.Equal(beta.InstallationId.ToString(), TestEnvironment.RegistryValue(@"SOFTWARE\Oblero Systems\Defaults", Sample.App.ToString()));
+        Assert.Null(Config.GetDefault(Sample.Runtime));
+    }
+
+    [Fact]
+    public async Task TheLockKeepsOtherProcessesOut()
+    {
+        var inst = await TestEnvironment.Install(Sample.Runtime, Sample.Runtime100, Sample.Stable);
+        var lockFile = Path.Combine(TestEnvironment.ProgramData, "Oblero Systems", "env.json.lock");
+        Assert.False(Config.IsLocked());
+
+        // A denied install keeps this process's lock until Unlock.
+        Assert.False(await Install.Execute((await Api.Api.GetProduct(Sample.Runtime))!, (await Api.Api.GetVersion(Sample.Runtime100))!,
+            (await Api.Api.GetChannel(Sample.Beta))!, new InstallationOptions(), false, new Progress<ProgressData>()));
+        Assert.True(Config.IsLocked());
+        Config.Unlock();
+        Assert.False(Config.IsLocked());
+
+        File.WriteAllText(lockFile, "another process");
+        Config.Unlock();
+        Assert.True(Config.IsLocked());
+        Assert.Null(Config.GetInstallation(inst.InstallationId));
+        Assert.False(Config.ChangeChannel(inst.InstallationId, Sample.Beta));
+    }
+}
