@@ -1,5 +1,6 @@
 // A caller of the library: installs version 1.0.0 of the sample product, updates, repairs and
-// uninstalls it. Needs OBLERO_API_URL, ProgramFiles, ProgramData and APPDATA (see the README).
+// uninstalls it; with the argument "client", installs, checks and uninstalls the update client.
+// Needs OBLERO_API_URL, ProgramFiles, ProgramData and APPDATA (see the README).
 
 using Installer.Client.Core.Api;
 using Installer.Models;
@@ -16,6 +17,17 @@ if (products == null)
 }
 
 Console.WriteLine("Products: " + string.Join(", ", products.Select(x => x.Name)));
+
+if (args.FirstOrDefault() == "client")
+{
+    // The desktop runtime's installer would go here; it only runs where the runtime is missing.
+    Console.WriteLine($"Client.EnsureStatus: {await Client.EnsureStatus(Array.Empty<byte>(), progress)}");
+    Console.WriteLine($"Client.GetInstallStatus: {Client.GetInstallStatus()}, at {Client.GetPath()}");
+    Console.WriteLine($"Client.GetCurrentVersion: {(await Client.GetCurrentVersion())?.ProductVersionNumber}, latest {(await Client.GetLatestVersion())?.ProductVersionNumber}");
+    Console.WriteLine($"Client.HasUpdate: {await Client.HasUpdate(false, false)}");
+    Console.WriteLine($"Client.Uninstall: {await Client.Uninstall()}");
+    return 0;
+}
 
 var product = (await Api.GetProduct(productId))!;
 var channel = (await Api.GetChannel(product.DefaultChannelId))!;

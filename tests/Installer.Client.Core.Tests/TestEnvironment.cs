@@ -10,7 +10,7 @@ using UpdateServer;
 namespace Installer.Client.Core.Tests;
 
 /// <summary>
-/// Points ProgramFiles, ProgramData, APPDATA and OBLERO_API_URL at the tests' own folders and server
+/// Points ProgramFiles, ProgramData, APPDATA and OBLERO_API_URL at the tests' own folders and server,
 /// before the library is first touched: it reads them once. The library keeps static state, so
 /// tests run one after another.
 /// </summary>
@@ -36,6 +36,11 @@ internal static class TestEnvironment
         listener.Stop();
         Environment.SetEnvironmentVariable("OBLERO_API_URL", url);
         Server = CatalogueServer.Start(url, Catalogue);
+
+        // The update client's settings: its program in its install folder, and the desktop runtime
+        // that the dotnet stand-in reports.
+        Environment.SetEnvironmentVariable("OBLERO_INSTALLER_PATH", Path.Combine(ProgramFiles, "Oblero Systems", "Update Client", "update-client"));
+        Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(Catalogue, "../..")) + ":" + Environment.GetEnvironmentVariable("PATH"));
     }
 
     private static void Initialize()
