@@ -16,6 +16,16 @@ public class ConfigTests : ServerTest
         Assert.Equal(inst.InstallationId, Config.MatchInstallation(Path.Combine(inst.Location, "data", "settings.txt"), Sample.App)!.InstallationId);
         Assert.Null(Config.MatchInstallation(inst.Location + "2", Sample.App));
         Assert.Null(Config.MatchInstallation(inst.Location, Sample.Runtime));
+        Directory.Delete(inst.Location, true);
+        Assert.Null(Config.MatchInstallation(inst.Location, Sample.App));
+    }
+
+    [Fact]
+    public void ACorruptedRecordFileIsReportedNotReadAsEmpty()
+    {
+        File.WriteAllText(Path.Combine(TestEnvironment.ProgramData, "Oblero Systems", "env.json"), "null");
+
+        Assert.Equal("Configuration file is corrupted!", Assert.Throws<Exception>(() => Config.GetInstallations()).Message);
     }
 
     [Fact]

@@ -18,6 +18,7 @@ public class CoreUtilTests
 
         Assert.Equal("Sample App|2.4.1-beta.3|2|2.4.1||{unknown}", CoreUtil.Expand(text, Product, Version, Stable));
         Assert.Equal("Sample App (Beta)", CoreUtil.Expand("{prod_name}{channel}", Product, Version, Beta));
+        Assert.Equal("nightly||", CoreUtil.Expand("{vers_number}|{vers_major}|{vers_short_number}", Product, new ProductVersionResponse { ProductVersionNumber = "nightly" }, Stable));
     }
 
     [Fact]

@@ -31,7 +31,7 @@ public class UninstallTests : ServerTest
 
         Assert.True(Uninstall.RemoveInstall(inst.InstallationId));
 
-        Assert.False(Directory.Exists(inst.Location));
+        Assert.False(Directory.Exists(Path.GetDirectoryName(inst.Location)));
         Assert.False(Directory.Exists(shortcut.Path));
         Assert.Null(TestEnvironment.RegistryValue(@"SOFTWARE\Classes\.sample", ""));
         Assert.Null(TestEnvironment.RegistryValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + inst.InstallationId.ToString("B"), "DisplayName"));
@@ -42,8 +42,8 @@ public class UninstallTests : ServerTest
     [Fact]
     public async Task RemoveInstallLeavesTheSideBySideInstallationAsDefault()
     {
-        var beta = await TestEnvironment.Install(Sample.App, Sample.App110, Sample.Beta, false);
         var stable = await TestEnvironment.Install(Sample.App, Sample.App100, Sample.Stable);
+        var beta = await TestEnvironment.Install(Sample.App, Sample.App110, Sample.Beta, false);
 
         Assert.True(Uninstall.RemoveInstall(stable.InstallationId));
 
