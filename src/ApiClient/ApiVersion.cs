@@ -1,5 +1,4 @@
 using System.IO;
-using Installer.Models;
 using Installer.Models.Responses;
 
 namespace Installer.Client.ApiClient;

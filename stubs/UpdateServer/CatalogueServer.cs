@@ -89,9 +89,12 @@ public sealed class CatalogueServer
         app.MapPost("/update/check", (GetUpdateRequest request) =>
         {
             var current = Version(request.CurrentVersionId);
-            var newest = current == null ? null : Current(current.ProductId, request.ChannelId);
-            var newer = newest != null && _catalogue.Versions.IndexOf(newest) > _catalogue.Versions.IndexOf(current!);
-            return current == null ? Results.NotFound() : Results.Ok(new GetUpdateResponse { NewVersion = newer, AvailableVersion = newer ? newest!.ProductVersionId : current.ProductVersionId });
+            if (current == null)
+                return Results.NotFound();
+
+            var newest = Current(current.ProductId, request.ChannelId);
+            var newer = newest != null && _catalogue.Versions.IndexOf(newest) > _catalogue.Versions.IndexOf(current);
+            return Results.Ok(new GetUpdateResponse { NewVersion = newer, AvailableVersion = newer ? newest!.ProductVersionId : current.ProductVersionId });
         });
     }
 
