@@ -158,6 +158,7 @@ namespace Installer.Client.Core.Internal
             // The record is updated before ExecuteUpdate runs, so a failed update still leaves the
             // new version id in memory.
             inst.VersionId = vers.ProductVersionId;
+            inst.Version = vers.ProductVersionNumber;
             IntConfig.SetInstallation(inst);
 
             return await IntUpdate.ExecuteUpdate(inst, oldVers, vers, progress);

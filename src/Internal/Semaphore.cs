@@ -3,13 +3,34 @@ using Sharpunits.IO;
 namespace Installer.Client.Core.Internal;
 
 /// <summary>
-/// A lock on a file: a lock file beside it that names the process holding it.
+/// A lock on a file: a lock file beside it that names the process holding it. A lock whose
+/// process has ended keeps nobody out.
 /// </summary>
 internal static class Semaphore
 {
     private static string LockPath(string file) => file + ".lock";
 
-    internal static bool IsLocked(string file) => File.Exists(LockPath(file));
+    internal static bool IsLocked(string file) => File.Exists(LockPath(file)) && !IsStale(file);
+
+    private static bool IsStale(string file)
+    {
+        try
+        {
+            if (!int.TryParse(File.ReadAllText(LockPath(file)), out var id))
+                return false;
+            using var process = System.Diagnostics.Process.GetProcessById(id);
+            return process.HasExited;
+        }
+        catch (ArgumentException)
+        {
+            // No process runs under that id.
+            return true;
+        }
+        catch (System.IO.IOException)
+        {
+            return false;
+        }
+    }
 
     internal static bool OwnsLock(string file)
     {
@@ -24,7 +45,7 @@ internal static class Semaphore
     }
 
     /// <summary>
-    /// Succeeds when no lock is there or this process holds it.
+    /// Succeeds when no lock is there, this process holds it or its process has ended.
     /// </summary>
     internal static bool LockFile(string file)
     {
@@ -38,8 +59,12 @@ internal static class Semaphore
         }
         catch (System.IO.IOException)
         {
-            return OwnsLock(file);
+            if (!IsStale(file))
+                return OwnsLock(file);
         }
+
+        File.Delete(LockPath(file));
+        return LockFile(file);
     }
 
     /// <summary>

@@ -44,6 +44,7 @@ public class ClientTests : ServerTest
 
         Assert.False(await Api.Client.HasUpdate(false, false));
         Assert.Equal("1.1.0", (await Api.Client.GetCurrentVersion())!.ProductVersionNumber);
+        Assert.Equal("1.1.0", Api.Client.GetInstallation()!.Version);
         TestEnvironment.AssertSameFiles("update-client-1.1.0", ClientFolder);
     }
 

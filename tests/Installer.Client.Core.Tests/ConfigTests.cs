@@ -1,5 +1,6 @@
 using Installer.Client.Core.Api;
 using Installer.Models;
+using System.Diagnostics;
 
 namespace Installer.Client.Core.Tests;
 
@@ -71,10 +72,18 @@ public class ConfigTests : ServerTest
         Config.Unlock();
         Assert.False(Config.IsLocked());
 
-        File.WriteAllText(lockFile, "another process");
+        using var running = Process.Start("sleep", "30");
+        File.WriteAllText(lockFile, running.Id.ToString());
         Config.Unlock();
         Assert.True(Config.IsLocked());
         Assert.Null(Config.GetInstallation(inst.InstallationId));
         Assert.False(Config.ChangeChannel(inst.InstallationId, Sample.Beta));
+        running.Kill();
+        running.WaitForExit();
+
+        // The lock of a process that has ended keeps nobody out.
+        Assert.False(Config.IsLocked());
+        Assert.Equal(inst.InstallationId, Config.GetInstallations().Single().InstallationId);
+        Assert.False(File.Exists(lockFile));
     }
 }
