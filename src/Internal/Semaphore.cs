@@ -10,14 +10,32 @@ internal static class Semaphore
 {
     private static string LockPath(string file) => file + ".lock";
 
-    internal static bool IsLocked(string file) => File.Exists(LockPath(file)) && !IsStale(file);
+    internal static bool IsLocked(string file) => File.Exists(LockPath(file)) && !HasEnded(Holder(file));
 
-    private static bool IsStale(string file)
+    internal static bool OwnsLock(string file) => Holder(file) == Environment.ProcessId.ToString();
+
+    /// <summary>
+    /// The text of the lock file, the id of the process holding it; null when it cannot be read.
+    /// </summary>
+    private static string? Holder(string file)
     {
         try
         {
-            if (!int.TryParse(File.ReadAllText(LockPath(file)), out var id))
-                return false;
+            return File.ReadAllText(LockPath(file));
+        }
+        catch (System.IO.IOException)
+        {
+            return null;
+        }
+    }
+
+    private static bool HasEnded(string? holder)
+    {
+        if (!int.TryParse(holder, out var id))
+            return false;
+
+        try
+        {
             using var process = System.Diagnostics.Process.GetProcessById(id);
             return process.HasExited;
         }
@@ -25,22 +43,6 @@ internal static class Semaphore
         {
             // No process runs under that id.
             return true;
-        }
-        catch (System.IO.IOException)
-        {
-            return false;
-        }
-    }
-
-    internal static bool OwnsLock(string file)
-    {
-        try
-        {
-            return File.ReadAllText(LockPath(file)) == Environment.ProcessId.ToString();
-        }
-        catch (System.IO.IOException)
-        {
-            return false;
         }
     }
 
@@ -59,8 +61,9 @@ internal static class Semaphore
         }
         catch (System.IO.IOException)
         {
-            if (!IsStale(file))
-                return OwnsLock(file);
+            var holder = Holder(file);
+            if (!HasEnded(holder))
+                return holder == Environment.ProcessId.ToString();
         }
 
         File.Delete(LockPath(file));
