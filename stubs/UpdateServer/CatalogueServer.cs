@@ -75,8 +75,8 @@ public sealed class CatalogueServer
             Version(id) is { } source && Version(target) is { } version ? Results.Ok(Compare(source, version, false)) : Results.NotFound());
         app.MapGet("/versions/{id:guid}/archive", (Guid id) => Version(id) is { Archive: true } version ? Results.File(Zip(version), "application/zip") : Results.NotFound());
         app.MapGet("/versions/{id:guid}/download", (Guid id, string directory, string name) =>
-            Version(id) is { } version && File.Exists(Path.Combine(Folder(version), directory, name))
-                ? Results.File(Path.Combine(Folder(version), directory, name), "application/octet-stream")
+            Version(id) is { } version && Path.Combine(Folder(version), directory, name) is var path && File.Exists(path)
+                ? Results.File(path, "application/octet-stream")
                 : Results.NotFound());
         app.MapPost("/log/{kind}", async (string kind, HttpRequest request) =>
         {
