@@ -37,7 +37,7 @@ public class UpdateTests : ServerTest
             var running = await Update.CheckPreUpdate(inst.InstallationId, update);
             process.Kill();
             Assert.Equal(CheckResultCode.RunningProcesses, running.Code);
-        Assert.Equal(new[] { process.Id }, running.Processes);
+            Assert.Equal(new[] { process.Id }, running.Processes);
         }
 
         // A second installation on the same channel that already has the target version.
