@@ -49,9 +49,8 @@ internal static class IntUpdate
         }
 
         ProductVersionResponse targetVers = (await ApiVersion.GetVersion(newVersionId, conn)).Value;
-        // Assumes the server returned a version; the Value is dereferenced without a null or
-        // result-code check.
-        if (!targetVers.Installable) {
+        // A version the server does not return fails like one that is not installable.
+        if (targetVers == null || !targetVers.Installable) {
             result.Code = CheckResultCode.Failed;
             return result;
         }

@@ -1,5 +1,6 @@
 using Installer.Client.Core.Api;
 using Installer.Models;
+using Installer.Models.Responses;
 
 namespace Installer.Client.Core.Tests;
 
@@ -31,6 +32,7 @@ public class UpdateTests : ServerTest
         var inst = await TestEnvironment.Install(Sample.App, Sample.App100, Sample.Stable);
         var update = (await Update.CheckUpdate(inst.InstallationId))!;
         Assert.Equal(CheckResultCode.ItsAllFine, (await Update.CheckPreUpdate(inst.InstallationId, update)).Code);
+        Assert.Equal(CheckResultCode.Failed, (await Update.CheckPreUpdate(inst.InstallationId, new GetUpdateResponse { AvailableVersion = Guid.NewGuid() })).Code);
 
         using (var process = TestEnvironment.RunFrom(inst.Location))
         {
