@@ -131,6 +131,7 @@ public static class Client {
         catch (Exception ex)
         {
             Logging.LogException(ex);
+            IntConfig.Unlock();
             throw;
         }
     }
@@ -170,12 +171,17 @@ public static class Client {
 
             bool sccs = await IntClient.Update(progress);
 
-            // An update only counts as successful if the config save also succeeds.
+            // An update only counts as successful if the config save also succeeds. A failed one
+            // releases the lock without saving.
+            if (!sccs)
+                IntConfig.Unlock();
+
             return sccs && IntConfig.Save(true);
         }
         catch (Exception ex)
         {
             Logging.LogException(ex);
+            IntConfig.Unlock();
             throw;
         }
     }

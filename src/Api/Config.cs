@@ -48,8 +48,10 @@ public static class Config {
         
         Installation? inst = IntConfig.GetInstallation(instId);
 
-        if (inst == null)
+        if (inst == null) {
+            IntConfig.Unlock();
             return false;
+        }
 
         inst.ChannelId = channel;
 

@@ -44,10 +44,13 @@ public static class Install {
 
             CheckResultCode code = IntInstall.PreCheck(prod, vers.ProductVersionId, chan.ChannelId).Code;
 
-            // ProductsMissing is still allowed to proceed; every other non-fine code aborts,
-            // leaving the lock held.
+            // ProductsMissing is still allowed to proceed; every other non-fine code aborts and
+            // releases the lock.
             if (code != CheckResultCode.ItsAllFine && code != CheckResultCode.ProductsMissing)
+            {
+                IntConfig.Unlock();
                 return false;
+            }
 
             MetaData meta = new MetaData(prod, vers, chan);
 
@@ -70,6 +73,7 @@ public static class Install {
         catch (Exception ex)
         {
             Logging.LogException(ex);
+            IntConfig.Unlock();
             throw;
         }
     }

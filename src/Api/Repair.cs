@@ -23,9 +23,12 @@ public static class Repair {
             Installer.Models.Responses.ProductVersionResponse      vers = (await ApiClient.ApiVersion.GetVersion(inst.VersionId, conn)).Value;
 
             // Null parts are checked after fetching, unlike update and uninstall, so a missing
-            // server entity fails cleanly.
+            // server entity fails cleanly and releases the lock.
             if (prod == null || chan == null || vers == null)
+            {
+                IntConfig.Unlock();
                 return false;
+            }
 
             bool sccs = await IntRepair.ExecuteRepair(inst, new MetaData(prod, vers, chan), progress);
 
@@ -37,6 +40,7 @@ public static class Repair {
         catch (Exception ex)
         {
             Logging.LogException(ex);
+            IntConfig.Unlock();
             throw;
         }
     }

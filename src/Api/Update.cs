@@ -54,8 +54,9 @@ public static class Update {
     {
         try
         {
-            // The Load result is ignored here, unlike the other entry points.
-            IntConfig.Load();
+            if (!IntConfig.Load())
+                return false;
+
             ApiClient.Connection conn = WebApi.GetConnection();
 
             Installation? inst = IntConfig.GetInstallation(instId);
@@ -66,16 +67,20 @@ public static class Update {
             }
 
             // Any code other than ItsAllFine aborts, including RunningProcesses.
-            if ((await IntUpdate.CheckPreUpdate(inst, newVId)).Code != CheckResultCode.ItsAllFine)
+            if ((await IntUpdate.CheckPreUpdate(inst, newVId)).Code != CheckResultCode.ItsAllFine) {
+                IntConfig.Unlock();
                 return false;
+            }
 
             ProductResponse? prod = (await ApiClient.ApiProduct.GetProduct(inst.ProductId, conn)).Value;
             ChannelResponse? chan = (await ApiClient.ApiChannel.GetChannel(inst.ChannelId, conn)).Value;
             ProductVersionResponse? oldV = (await ApiClient.ApiVersion.GetVersion(inst.VersionId, conn)).Value;
             ProductVersionResponse? newV = (await ApiClient.ApiVersion.GetVersion(newVId, conn)).Value;
 
-            if (prod == null || chan == null || oldV == null || newV == null)
+            if (prod == null || chan == null || oldV == null || newV == null) {
+                IntConfig.Unlock();
                 return false;
+            }
 
             // The record points at the new version before files change, and Save(false) persists
             // it while keeping the lock. An interrupted update therefore leaves the record at the
@@ -95,6 +100,7 @@ public static class Update {
         catch (Exception ex)
         {
             Logging.LogException(ex);
+            IntConfig.Unlock();
             throw;
         }
     }

@@ -42,12 +42,15 @@ namespace Installer.Client.Core.Internal
         internal static bool Load()
         {
             // Returns false without reading when the lock cannot be taken. The lock stays held on
-            // success and is also kept when the file is missing.
+            // success and is also kept when the file is missing; it is released when the file
+            // cannot be read.
             if (!Lock()) { return false; }
 
             if (File.Exists(_configFile))
             {
-                var global = Json.Deserialize<Configuration>(File.ReadAllText(_configFile));
+                Configuration? global = null;
+                try { global = Json.Deserialize<Configuration>(File.ReadAllText(_configFile)); }
+                finally { if (global == null) Unlock(); }
 
                 if (global == null)
                 {

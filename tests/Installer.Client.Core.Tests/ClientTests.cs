@@ -37,6 +37,8 @@ public class ClientTests : ServerTest
     [Fact]
     public async Task AnOlderClientHasAnUpdateThatUpdateApplies()
     {
+        Assert.False(await Api.Client.Update(new Progress<ProgressData>()));
+        Assert.False(Config.IsLocked());
         await TestEnvironment.Install(Sample.Client, Sample.Client100, Sample.Stable);
         Assert.True(await Api.Client.HasUpdate(false, false));
 
@@ -58,5 +60,11 @@ public class ClientTests : ServerTest
 
         Assert.False(Api.Client.GetInstallStatus());
         Assert.False(Directory.Exists(ClientFolder));
+
+        // A file where the client's folder goes: the install throws and releases the lock.
+        Directory.CreateDirectory(Path.GetDirectoryName(ClientFolder)!);
+        File.WriteAllText(ClientFolder, "");
+        await Assert.ThrowsAsync<IOException>(() => Api.Client.Install(new Progress<ProgressData>()));
+        Assert.False(Config.IsLocked());
     }
 }

@@ -24,9 +24,14 @@ public class ConfigTests : ServerTest
     [Fact]
     public void ACorruptedRecordFileIsReportedNotReadAsEmpty()
     {
-        File.WriteAllText(Path.Combine(TestEnvironment.ProgramData, "Oblero Systems", "env.json"), "null");
+        var file = Path.Combine(TestEnvironment.ProgramData, "Oblero Systems", "env.json");
+        File.WriteAllText(file, "null");
 
         Assert.Equal("Configuration file is corrupted!", Assert.Throws<Exception>(() => Config.GetInstallations()).Message);
+        Assert.False(Config.IsLocked());
+        File.WriteAllText(file, "{");
+        Assert.ThrowsAny<System.Text.Json.JsonException>(() => Config.GetInstallations());
+        Assert.False(Config.IsLocked());
     }
 
     [Fact]
@@ -36,7 +41,7 @@ public class ConfigTests : ServerTest
 
         Assert.True(Config.ChangeChannel(inst.InstallationId, Sample.Beta));
         Assert.False(Config.ChangeChannel(Guid.NewGuid(), Sample.Beta));
-        Config.Unlock();
+        Assert.False(Config.IsLocked());
 
         Assert.Contains(Sample.Beta.ToString(), File.ReadAllText(Path.Combine(TestEnvironment.ProgramData, "Oblero Systems", "env.json")));
         Assert.Equal(Sample.Beta, Config.GetInstallation(inst.InstallationId)!.ChannelId);
@@ -65,11 +70,9 @@ public class ConfigTests : ServerTest
         var lockFile = Path.Combine(TestEnvironment.ProgramData, "Oblero Systems", "env.json.lock");
         Assert.False(Config.IsLocked());
 
-        // A denied install keeps this process's lock until Unlock.
+        // A denied install releases its lock.
         Assert.False(await Install.Execute((await Api.Api.GetProduct(Sample.Runtime))!, (await Api.Api.GetVersion(Sample.Runtime100))!,
             (await Api.Api.GetChannel(Sample.Beta))!, new InstallationOptions(), false, new Progress<ProgressData>()));
-        Assert.True(Config.IsLocked());
-        Config.Unlock();
         Assert.False(Config.IsLocked());
 
         using var running = Process.Start("sleep", "30");

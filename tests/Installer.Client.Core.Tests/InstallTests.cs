@@ -44,6 +44,11 @@ public class InstallTests : ServerTest
 
         var shortcut = inst.Options.Shortcuts.Single();
         Assert.Equal(new[] { Path.Combine(inst.Location, "app.txt"), "Sample App" }, File.ReadAllLines(Path.Combine(shortcut.Path!, shortcut.Name + ".lnk")));
+
+        // A file where the install folder goes: the install throws and releases the lock.
+        File.WriteAllText(Path.Combine(TestEnvironment.ProgramFiles, "Oblero Systems", "Sample Runtime"), "");
+        await Assert.ThrowsAsync<IOException>(() => TestEnvironment.Install(Sample.Runtime, Sample.Runtime100, Sample.Stable));
+        Assert.False(Config.IsLocked());
     }
 
     [Fact]

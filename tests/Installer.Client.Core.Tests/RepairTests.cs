@@ -19,5 +19,10 @@ public class RepairTests : ServerTest
 
         TestEnvironment.AssertSameFiles("sample-app-1.0.0", inst.Location);
         Assert.Equal(stamp, File.GetLastWriteTimeUtc(untouched));
+
+        // A record on a channel the server does not know: the repair fails and releases the lock.
+        Assert.True(Config.ChangeChannel(inst.InstallationId, Guid.NewGuid()));
+        Assert.False(await Repair.Execute(Config.GetInstallation(inst.InstallationId)!, new Progress<ProgressData>()));
+        Assert.False(Config.IsLocked());
     }
 }

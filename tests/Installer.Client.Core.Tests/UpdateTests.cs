@@ -54,6 +54,15 @@ public class UpdateTests : ServerTest
     {
         var inst = await TestEnvironment.Install(Sample.App, Sample.App100, Sample.Stable);
 
+        // A target the server does not know, then a record on a channel it does not know: both
+        // fail and release the lock.
+        Assert.False(await Update.UpdateProduct(inst.InstallationId, Guid.NewGuid(), new Progress<ProgressData>()));
+        Assert.False(Config.IsLocked());
+        Assert.True(Config.ChangeChannel(inst.InstallationId, Guid.NewGuid()));
+        Assert.False(await Update.UpdateProduct(inst.InstallationId, Sample.App110, new Progress<ProgressData>()));
+        Assert.False(Config.IsLocked());
+        Assert.True(Config.ChangeChannel(inst.InstallationId, Sample.Stable));
+
         Assert.True(await Update.UpdateProduct(inst.InstallationId, Sample.App110, new Progress<ProgressData>()));
 
         TestEnvironment.AssertSameFiles("sample-app-1.1.0", inst.Location);
