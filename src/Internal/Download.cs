@@ -56,8 +56,14 @@ internal static class Download
                 // worker logs it and marks the run failed instead of writing there.
                 var filePath = CombineUnderRoot(root, x.Directory, x.Name);
                 await _semaphore.WaitAsync(CancellationToken.None);
-                Directory.Create(Sharpunits.IO.File.GetDirectory(filePath));
-                _semaphore.Release();
+                try
+                {
+                    Directory.Create(Sharpunits.IO.File.GetDirectory(filePath));
+                }
+                finally
+                {
+                    _semaphore.Release();
+                }
                 // A file already in staging with the expected hash is kept and not fetched again,
                 // and its size is never added to the progress.
                 if (Sharpunits.IO.File.Exists(filePath))
