@@ -384,13 +384,12 @@ internal static class Download
     {
         var conn = WebApi.GetConnection();
 
-        // Up to six attempts in all. Before each retry a partial or wrong file is deleted, and
-        // only the last retry logs the error.
+        // Up to six attempts in all. Before each retry a partial or wrong file is deleted; when the
+        // last attempt fails too, its hash is logged.
         var result = await Policy.HandleResult<(bool, string)>(x => !x.Item1)
             .RetryAsync(5, (x, count) =>
             {
                 if (Sharpunits.IO.File.Exists(path)) Sharpunits.IO.File.Delete(path);
-                if (count == 5) LogDownloadError(file, x.Result.Item2);
             }).ExecuteAsync(async () =>
             {
                 await ApiVersion.DownloadFileAsync(versId, file, path, conn);
@@ -400,6 +399,7 @@ internal static class Download
                 return (hash == file.Hash, hash)!;
             });
 
+        if (!result.Item1) LogDownloadError(file, result.Item2);
         return result.Item1;
     }
 
