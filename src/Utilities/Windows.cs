@@ -157,6 +157,8 @@ namespace Installer.Client.Core.Utilities
 
             link.SetDescription(shrt.Name);
             link.SetPath(shrt.Target);
+            if (shrt.IconPath != null)
+                link.SetIconLocation(shrt.IconPath, 0);
 
             // The folder must exist before IPersistFile.Save can write the .lnk file into it.
             Sharpunits.IO.Directory.Create(shrt.Path);

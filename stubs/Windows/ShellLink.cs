@@ -1,5 +1,6 @@
 // Stand-in for the Windows shell's ShellLink COM class on other systems, compiled into the library
-// there: Save writes the link's target and description, a line each, into the .lnk file.
+// there: Save writes the link's target and description, and its icon when one is set, a line each,
+// into the .lnk file.
 
 using System.Runtime.InteropServices.ComTypes;
 using System.Text;
@@ -12,12 +13,16 @@ namespace Installer.Client.Core.Utilities
         {
             private string _target = "";
             private string _description = "";
+            private string? _icon;
 
             public void SetPath(string pszFile) => _target = pszFile;
 
             public void SetDescription(string pszName) => _description = pszName;
 
-            public void Save(string pszFileName, bool fRemember) => System.IO.File.WriteAllLines(pszFileName, new[] { _target, _description });
+            public void SetIconLocation(string pszIconPath, int iIcon) => _icon = pszIconPath;
+
+            public void Save(string pszFileName, bool fRemember)
+                => System.IO.File.WriteAllLines(pszFileName, _icon == null ? new[] { _target, _description } : new[] { _target, _description, _icon });
 
             // The library calls none of the members below.
             public void GetPath(StringBuilder pszFile, int cchMaxPath, out IntPtr pfd, int fFlags) => throw new NotSupportedException();
@@ -33,7 +38,6 @@ namespace Installer.Client.Core.Utilities
             public void GetShowCmd(out int piShowCmd) => throw new NotSupportedException();
             public void SetShowCmd(int iShowCmd) => throw new NotSupportedException();
             public void GetIconLocation(StringBuilder pszIconPath, int cchIconPath, out int piIcon) => throw new NotSupportedException();
-            public void SetIconLocation(string pszIconPath, int iIcon) => throw new NotSupportedException();
             public void SetRelativePath(string pszPathRel, int dwReserved) => throw new NotSupportedException();
             public void Resolve(IntPtr hwnd, int fFlags) => throw new NotSupportedException();
             public void GetClassID(out Guid pClassID) => throw new NotSupportedException();
