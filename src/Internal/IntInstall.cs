@@ -57,7 +57,7 @@ internal static class IntInstall
             Name = meta.Product.Name,
             Version = meta.Version.ProductVersionNumber,
             InstallationId = newid,
-            IsDefault = true,
+            IsDefault = makeDefault,
             Location = FileSystem.BuildInstallDir(meta),
             Options = opts
         };
