@@ -56,8 +56,11 @@ internal static class IntUpdate
         }
 
         // Each matching installation overwrites Code and InstallationId, so when several match,
-        // the last one in config order decides the result.
+        // the last one in config order decides the result, unless one was denied: that one stands.
         foreach (Installation curr in IntConfig._loadedConfig.Installations) {
+            if (result.Code == CheckResultCode.Denied)
+                break;
+
             if (curr.InstallationId == inst.InstallationId)
                 continue;
 
