@@ -91,7 +91,7 @@ internal static class IntInstall
 
         progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
         var fileResult = await ApiVersion.GetAllFiles(meta.Version.ProductVersionId, WebApi.GetConnection());
-        if (fileResult.Code != ResultType.Success) return false;
+        if (fileResult.Code != ResultType.Success) { Logging.EndAction(); return false; }
 
         await ApiVersion.LogInstallation(inst.VersionId, inst.ChannelId, Sharpunits.Utilities.Machine.GetMachineId(), WebApi.GetConnection());
         var success = await Download.DownloadFiles(inst, progress);

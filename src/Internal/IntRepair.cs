@@ -20,7 +20,7 @@ internal static class IntRepair
         if (!Sharpunits.IO.Directory.Exists(inst.Location)) return false;
         progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
         var fileResult = await ApiVersion.GetAllFiles(meta.Version.ProductVersionId, WebApi.GetConnection());
-        if (fileResult.Code != ResultType.Success) return false;
+        if (fileResult.Code != ResultType.Success) { Logging.EndAction(); return false; }
 
         // A failed move turns the result false, but the existing files are still checked. Download
         // and install are then skipped.

@@ -112,8 +112,10 @@ internal static class IntUpdate
 
         progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
         var fileResult = await ApiVersion.GetAllFiles(newV.ProductVersionId, conn);
-        if (fileResult.Code != ResultType.Success)
+        if (fileResult.Code != ResultType.Success) {
+            Logging.EndAction();
             return false;
+        }
         
         // A failed comparison is not fatal; installList then holds only the full file list once
         // the move succeeds.
