@@ -5,7 +5,7 @@ namespace Installer.Client.ApiClient;
 
 public static class ApiVersion
 {
-    private const int BytesPerMB = 1000000;
+    internal const int BytesPerMB = 1000000;
 
     public static Task<ApiResult<ProductVersionResponse>> GetVersion(Guid id, Connection conn)
         => ApiRequest.Get<ProductVersionResponse>(conn, $"versions/{id}");

@@ -4,7 +4,6 @@ using Installer.Models;
 using Installer.Models.Responses;
 using Polly;
 using Sharpunits.IO;
-using APIFileState = Installer.Models.FileState;
 using FileState = Installer.Models.FileState;
 
 namespace Installer.Client.Core.Internal;
@@ -39,7 +38,7 @@ internal static class Download
 
         // Whole megabytes as 1,000,000 bytes, truncated: 2,500,000 bytes gives 2. Totals below one
         // megabyte report a maximum of 0.
-        var totalSize = (int)(files.Sum(x => x.Size) / 1000000);
+        var totalSize = SizeInMB(files.Sum(x => x.Size));
         long currentSize = 0;
         var progressText = Localization.GetString("downloading_files");
         var result = true;
@@ -47,7 +46,7 @@ internal static class Download
         var exceptions = new System.Collections.Concurrent.ConcurrentQueue<Exception>();
         var MBSize = 0;
         // Deleted entries are never downloaded; at most ten files are fetched at once.
-        await Parallel.ForEachAsync(files.Where(x => x.State != APIFileState.Deleted), new ParallelOptions { MaxDegreeOfParallelism = 10 },
+        await Parallel.ForEachAsync(files.Where(x => x.State != FileState.Deleted), new ParallelOptions { MaxDegreeOfParallelism = 10 },
             async (x, _) =>
         {
             try
@@ -111,7 +110,7 @@ internal static class Download
     internal static async Task<bool> InstallFiles(Installation inst, MetaData meta, List<FileResponse> files, IProgress<ProgressData> progress, string? root = null)
     {
         var result = true;
-        var newFiles = files.Where(x => x.State != APIFileState.Deleted).ToList();
+        var newFiles = files.Where(x => x.State != FileState.Deleted).ToList();
 
         root ??= GetPreDownloadPath(inst.VersionId);
 
@@ -263,7 +262,7 @@ internal static class Download
 
             try
             {
-                if (file.State == APIFileState.Deleted)
+                if (file.State == FileState.Deleted)
                 {
                     if (!DeleteFile(path)) success = false;
                 }
@@ -403,7 +402,7 @@ internal static class Download
         return result.Item1;
     }
 
-    private static int SizeInMB(long sizeInBytes) => (int)(sizeInBytes / 1000000);
+    private static int SizeInMB(long sizeInBytes) => (int)(sizeInBytes / ApiVersion.BytesPerMB);
 
     private static string CombineUnderRoot(string root, string directory, string name)
     {
