@@ -48,7 +48,6 @@ internal static class IntInstall
 
     public static Installation? Create(MetaData meta, InstallationOptions opts, bool makeDefault)
     {
-        var newid = Guid.NewGuid();
         var inst = new Installation
         {
             ProductId = meta.Product.ProductId,
@@ -56,7 +55,7 @@ internal static class IntInstall
             ChannelId = meta.Channel.ChannelId,
             Name = meta.Product.Name,
             Version = meta.Version.ProductVersionNumber,
-            InstallationId = newid,
+            InstallationId = Guid.NewGuid(),
             IsDefault = makeDefault,
             Location = FileSystem.BuildInstallDir(meta),
             Options = opts

@@ -61,7 +61,6 @@ internal static class IntUninstall
         var others = IntConfig.GetInstallations().Where(x => x.ProductId == inst.ProductId && x.InstallationId != inst.InstallationId).ToList();
         if (others.Count >= 1) IntConfig.SetDefault(others[0]);
 
-        var ret = IntConfig.RemoveInstallation(inst.InstallationId);
-        return ret;
+        return IntConfig.RemoveInstallation(inst.InstallationId);
     }
 }

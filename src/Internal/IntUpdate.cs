@@ -132,8 +132,7 @@ internal static class IntUpdate
         if (succes) {
             // Files that the compare already listed are not added twice.
             installList.AddRange(fileResult.Value.Where(x => !installList.Any(y => y.Directory == x.Directory && y.Name == x.Name)));
-            (bool sccs, List<FileResponse>? skips) preProcess = await Download.ProcessExisting(inst, meta, installList, progress);
-            installList = preProcess.skips;
+            installList = (await Download.ProcessExisting(inst, meta, installList, progress)).requiredFiles;
         }
 
         if (succes)

@@ -27,11 +27,9 @@ namespace Installer.Client.Core.Utilities
 
             foreach (var m in matches)
             {
-                var n = m.Groups[2].Value;
-
                 // Replace hits every copy of the token, so repeated placeholders cost extra passes
                 // but give the same result.
-                res = res.Replace(m.Groups[1].Value, ExpandSingle(n, inst, meta));
+                res = res.Replace(m.Groups[1].Value, ExpandSingle(m.Groups[2].Value, inst, meta));
             }
 
             // Runs after placeholder expansion so a value like the startmenu path, which holds
@@ -52,9 +50,7 @@ namespace Installer.Client.Core.Utilities
 
             foreach (Match m in matches)
             {
-                var n = m.Groups[2].Value;
-
-                res = res.Replace(m.Groups[1].Value, ExpandSingle(n, meta));
+                res = res.Replace(m.Groups[1].Value, ExpandSingle(m.Groups[2].Value, meta));
             }
 
             res = Environment.ExpandEnvironmentVariables(res);
