@@ -121,12 +121,12 @@ public static class Client {
             if (!IntConfig.Load())
                 return false;
 
-            bool sccs = await IntClient.Install(progress);
+            bool success = await IntClient.Install(progress);
 
             // The config is saved even when the install fails, so a partial installation record is
             // kept.
             IntConfig.Save(true);
-            return sccs;
+            return success;
         }
         catch (Exception ex)
         {
@@ -169,14 +169,14 @@ public static class Client {
             if (!IntConfig.Load())
                 return false;
 
-            bool sccs = await IntClient.Update(progress);
+            bool success = await IntClient.Update(progress);
 
             // An update only counts as successful if the config save also succeeds. A failed one
             // releases the lock without saving.
-            if (!sccs)
+            if (!success)
                 IntConfig.Unlock();
 
-            return sccs && IntConfig.Save(true);
+            return success && IntConfig.Save(true);
         }
         catch (Exception ex)
         {

@@ -30,12 +30,12 @@ public static class Repair {
                 return false;
             }
 
-            bool sccs = await IntRepair.ExecuteRepair(inst, new MetaData(prod, vers, chan), progress);
+            bool success = await IntRepair.ExecuteRepair(inst, new MetaData(prod, vers, chan), progress);
 
             // Saving also releases the lock taken by Load.
             IntConfig.Save(true);
 
-            return sccs;
+            return success;
         }
         catch (Exception ex)
         {

@@ -44,12 +44,12 @@ public static class Uninstall {
             return false;
         }
 
-        bool sccs = IntUninstall.UninstallProduct(inst);
+        bool success = IntUninstall.UninstallProduct(inst);
 
-        if (sccs)
-            sccs = IntConfig.Save(true);
+        if (success)
+            success = IntConfig.Save(true);
         else IntConfig.Unlock();
 
-        return sccs;
+        return success;
     }
 }

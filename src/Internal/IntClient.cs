@@ -79,10 +79,10 @@ namespace Installer.Client.Core.Internal
             if (getChan.Code != ResultType.Success) { return false; }
             var chan = getChan.Value;
 
-            var shrts = new List<LocalShortcut>();
+            var shortcuts = new List<LocalShortcut>();
             // Only shortcuts are created on first install; associations and context menu items
             // start empty.
-            vers.Shortcuts.ForEach(x => shrts.Add(new LocalShortcut { Original = x, }));
+            vers.Shortcuts.ForEach(x => shortcuts.Add(new LocalShortcut { Original = x, }));
 
             var opts = new InstallationOptions
             {
@@ -91,7 +91,7 @@ namespace Installer.Client.Core.Internal
                 PreDownload = false,
                 ContextMenuItems = new(),
                 Extensions = new(),
-                Shortcuts = shrts,
+                Shortcuts = shortcuts,
             };
 
             var meta = new MetaData(prod, vers, chan);

@@ -12,7 +12,7 @@ internal static class IntInstall
     /// Returns the last matching state found. Required products already installed are removed from
     /// the list, and ProductsMissing is set only when nothing else has been decided.
     /// </summary>
-    public static CheckResult PreCheck(ProductResponse prod, Guid versid, Guid chanId)
+    public static CheckResult PreCheck(ProductResponse prod, Guid versId, Guid chanId)
     {
         var result = new CheckResult
         {
@@ -21,21 +21,21 @@ internal static class IntInstall
             RequiredProducts = prod.RequiredProducts.ToList()
         };
 
-        foreach (var test in IntConfig._loadedConfig.Installations)
+        foreach (var curr in IntConfig._loadedConfig.Installations)
         {
             // The result holds a copy, so prod.RequiredProducts stays whole for the record's
             // Dependencies.
-            result.RequiredProducts.Remove(test.ProductId);
-            if (test.ProductId == prod.ProductId && test.ChannelId == chanId)
+            result.RequiredProducts.Remove(curr.ProductId);
+            if (curr.ProductId == prod.ProductId && curr.ChannelId == chanId)
             {
-                result.InstallationId = test.InstallationId;
-                if (test.VersionId == versid)
+                result.InstallationId = curr.InstallationId;
+                if (curr.VersionId == versId)
                     result.Code = CheckResultCode.CombinationInstalled;
                 else result.Code = CheckResultCode.ExecuteAsUpdate;
             }
-            else if (test.ProductId == prod.ProductId && !prod.AllowSidebySide)
+            else if (curr.ProductId == prod.ProductId && !prod.AllowSidebySide)
             {
-                result.InstallationId = test.InstallationId;
+                result.InstallationId = curr.InstallationId;
                 result.Code = CheckResultCode.Denied;
             }
         }

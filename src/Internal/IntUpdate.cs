@@ -95,7 +95,7 @@ internal static class IntUpdate
     /// </summary>
     internal static async Task<bool> ExecuteUpdate(Installation inst, ProductVersionResponse oldV, ProductVersionResponse newV, IProgress<ProgressData> progress)
     {
-        bool                              succes      = false;
+        bool success = false;
         List<FileResponse> installList = new();
 
         FileSystem.InitializeDirectories();
@@ -124,24 +124,24 @@ internal static class IntUpdate
             installList.AddRange(diffResult.Value.Where(x => x.State == FileState.Added));
         }
 
-        succes = Download.MoveInstallation(inst, meta, progress);
+        success = Download.MoveInstallation(inst, meta, progress);
 
         Windows.UpdateLocals(inst, meta);
         RegUtil.UpdateRegistration(Windows.BuildWinReg(inst, meta, fileResult.Value.Sum(x => x.Size)));
 
-        if (succes) {
+        if (success) {
             // Files that the compare already listed are not added twice.
             installList.AddRange(fileResult.Value.Where(x => !installList.Any(y => y.Directory == x.Directory && y.Name == x.Name)));
             installList = (await Download.ProcessExisting(inst, meta, installList, progress)).requiredFiles;
         }
 
-        if (succes)
-            succes = await Download.DownloadFiles(inst, progress, installList);
+        if (success)
+            success = await Download.DownloadFiles(inst, progress, installList);
 
-        if (succes)
-            succes = await Download.InstallFiles(inst, meta, installList, progress);
+        if (success)
+            success = await Download.InstallFiles(inst, meta, installList, progress);
         
         Logging.EndAction();
-        return succes;
+        return success;
     }
 }
