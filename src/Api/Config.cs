@@ -35,7 +35,7 @@ public static class Config {
     public static Installation? GetInstallation(Guid instId) { return IntConfig.GetInstallation(instId); }
 
     /// <summary>
-    /// Swicth the channel of an installation
+    /// Switch the channel of an installation
     /// </summary>
     /// <param name="instId">GUID of the installation</param>
     /// <param name="channel">new channel</param>
@@ -103,7 +103,7 @@ public static class Config {
     }
     
     /// <summary>
-    /// Unclock the config file
+    /// Unlock the config file
     /// </summary>
     public static void Unlock() { IntConfig.Unlock(); }
 }

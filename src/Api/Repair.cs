@@ -5,7 +5,7 @@ namespace Installer.Client.Core.Api;
 
 public static class Repair {
     /// <summary>
-    /// Verify that files of this installations are exactly what they are supposed to be<br/>
+    /// Verify that files of this installation are exactly what they are supposed to be<br/>
     /// Note: that modded files of installed mods will likely be considered invalid
     /// </summary>
     /// <param name="inst">the installation to verify</param>

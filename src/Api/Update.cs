@@ -49,7 +49,7 @@ public static class Update {
     /// <param name="instId">GUID of the installation</param>
     /// <param name="newVId">GUID of the new version</param>
     /// <param name="progress">progress to track completion</param>
-    /// <returns>true on succes.</returns>
+    /// <returns>true on success.</returns>
     public static async Task<bool> UpdateProduct(Guid instId, Guid newVId, IProgress<ProgressData> progress)
     {
         try
