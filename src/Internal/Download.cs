@@ -386,7 +386,7 @@ internal static class Download
         // Up to six attempts in all. Before each retry a partial or wrong file is deleted; when the
         // last attempt fails too, its hash is logged.
         var result = await Policy.HandleResult<(bool, string)>(x => !x.Item1)
-            .RetryAsync(5, (x, count) =>
+            .RetryAsync(5, (_, _) =>
             {
                 if (Sharpunits.IO.File.Exists(path)) Sharpunits.IO.File.Delete(path);
             }).ExecuteAsync(async () =>
